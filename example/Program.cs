@@ -39,7 +39,7 @@ foreach (string title in args)
 
     Console.WriteLine($"--- after touching \"{title}\", the texts show:");
     foreach (Text text in UnityEngine.Object.FindObjectsOfType<Text>())
-        Console.WriteLine(text.text);
+        Console.WriteLine("  " + text.text.TrimEnd().Replace("\n", "\n  "));
 }
 
 plugin.enabled = false;
