@@ -2,7 +2,7 @@
  * One test a job of the plug-in, driven as the game drives it: the plug-in on a GameObject, frames
  * of the stand-in engine, and the right hand touching menu buttons. Then the rules the jobs rest on.
  * The engine, Menu and HUD hold static state, so the tests run one at a time and each starts from
- * an empty scene with every module off and no saved file.
+ * an empty scene, with every module off and no saved file.
  */
 using System;
 using System.Diagnostics;
@@ -24,7 +24,7 @@ using Xunit;
 
 namespace Pelrotro.Tests
 {
-    public class JobTests : IDisposable
+    public class JobTests
     {
         static readonly string savedFile = Path.Combine(Application.persistentDataPath, "enabled_modules.txt");
         readonly GameObject rightHand;
@@ -43,8 +43,6 @@ namespace Pelrotro.Tests
             rightHand = new GameObject("RightHandTriggerCollider");
             rightHand.transform.position = new Vector3(0.2f, 1f, 0.3f);
         }
-
-        public void Dispose() => Engine.Clear();
 
         static Plugin LoadPlugin() => new GameObject("BepInEx_Manager").AddComponent<Plugin>();
 
@@ -116,7 +114,6 @@ namespace Pelrotro.Tests
             HUD.EnableHUD();
             Engine.Frame();
             Assert.Matches("<color=#[0-9A-F]{6}>None</color>$", GameObject.Find("EnabledModsText").GetComponent<Text>().text);
-            HUD.DisableHUD();
         }
 
         [Fact]
