@@ -20,7 +20,7 @@ namespace Pelrotro.Libraries
             if (mainCamera == null)
                 return;
 
-            // Built as HUD builds its panel, 0.15 above its place and facing the camera.
+            // A world-space canvas on the camera, as HUD builds its panel, but centred and 0.15 up.
             GameObject canvasObj = new GameObject("Notification_Canvas");
             canvasObj.transform.SetParent(mainCamera.transform, false);
             canvasObj.transform.localPosition = new Vector3(0f, 0.15f, 0.7f);

@@ -49,7 +49,10 @@ namespace Pelrotro.Management
         public static GameObject menu;
 
         private static GameObject leftHand;
-        private static readonly Dictionary<Text, Module> labels = new Dictionary<Text, Module>();
+        /// <summary>
+        /// The labels of toggleable modules, rewritten each frame since loading can flip them too.
+        /// </summary>
+        private static readonly Dictionary<Text, Module> toggleLabels = new Dictionary<Text, Module>();
 
         public static void Start()
         {
@@ -65,7 +68,7 @@ namespace Pelrotro.Management
             menu.AddComponent<GraphicRaycaster>();
             menu.AddComponent<ButtonInteractor>();
 
-            labels.Clear();
+            toggleLabels.Clear();
             for (int c = 0; c < categories.Length; c++)
             {
                 GameObject category = new GameObject(categories[c].title);
@@ -89,7 +92,9 @@ namespace Pelrotro.Management
                     label.alignment = TextAnchor.MiddleCenter;
                     label.color = Color.white;
                     label.GetComponent<RectTransform>().sizeDelta = new Vector2(200, 40);
-                    labels[label] = module;
+                    label.text = module.title;
+                    if (module.toggleable)
+                        toggleLabels[label] = module;
 
                     buttonObj.AddComponent<Button>().onClick.AddListener(() => Press(module));
                 }
@@ -104,8 +109,8 @@ namespace Pelrotro.Management
         {
             menu.transform.position = leftHand.transform.position + new Vector3(0.1f, 0f, 0f);
 
-            foreach (KeyValuePair<Text, Module> label in labels)
-                label.Key.text = label.Value.toggleable ? $"{label.Value.title} [{(label.Value.toggled ? "ON" : "OFF")}]" : label.Value.title;
+            foreach (KeyValuePair<Text, Module> label in toggleLabels)
+                label.Key.text = $"{label.Value.title} [{(label.Value.toggled ? "ON" : "OFF")}]";
         }
 
         /// <summary>
