@@ -1,6 +1,7 @@
 /*
  * Stand-in for Unity's web requests. SendWebRequest does the whole request at once: a file:// URL
- * reads the file, an http(s) URL is fetched for real, and the download handler takes the body.
+ * reads the file, an http(s) URL is fetched for real, and the download handler takes the body,
+ * that of an error status too, as Unity's handlers do.
  * A missing file or a failed fetch ends with a result other than Success and an error text.
  */
 using System;
@@ -41,13 +42,13 @@ namespace UnityEngine.Networking
                 else
                 {
                     HttpResponseMessage response = http.GetAsync(uri).Result;
+                    error = downloadHandler.Receive(response.Content.ReadAsByteArrayAsync().Result);
                     if (!response.IsSuccessStatusCode)
                     {
                         result = Result.ProtocolError;
                         error = $"HTTP/1.1 {(int)response.StatusCode} {response.ReasonPhrase}";
                         return new AsyncOperation();
                     }
-                    error = downloadHandler.Receive(response.Content.ReadAsByteArrayAsync().Result);
                 }
                 result = error == null ? Result.Success : Result.DataProcessingError;
             }

@@ -8,6 +8,8 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading.Tasks;
 using HarmonyLib;
 using Pelrotro.Components;
@@ -206,6 +208,29 @@ namespace Pelrotro.Tests
             AudioClip cached = null;
             AudioPlayer.LoadSoundFromFile("beep.wav", c => cached = c);
             Assert.Same(clip, cached);
+
+            // A download that ends in an error status leaves no file, so the next call downloads.
+            File.Delete(Path.Combine(AudioPlayer.GetSoundsDirectory(), "tone.wav"));
+            File.Copy(Path.Combine(source, "beep.wav"), Path.Combine(source, "tone.wav"));
+            var server = new TcpListener(IPAddress.Loopback, 0);
+            server.Start();
+            Task.Run(() =>
+            {
+                using TcpClient client = server.AcceptTcpClient();
+                client.GetStream().Read(new byte[4096]);
+                client.GetStream().Write("HTTP/1.1 404 Not Found\r\nContent-Length: 9\r\nConnection: close\r\n\r\nNot Found"u8);
+            });
+            AudioClip failed = new AudioClip(), retried = null;
+            AudioPlayer.LoadSoundFromURL($"http://{server.LocalEndpoint}/", "tone.wav", c => failed = c);
+            for (int i = 0; i < 5; i++)
+                Engine.Frame();
+            server.Stop();
+            AudioPlayer.LoadSoundFromURL("file://" + source + "/", "tone.wav", c => retried = c);
+            for (int i = 0; i < 5; i++)
+                Engine.Frame();
+
+            Assert.Null(failed);
+            Assert.Equal(0.5f, retried.length);
         }
 
         [Fact]
@@ -226,6 +251,8 @@ namespace Pelrotro.Tests
                 Assert.Same(otherRig, RigLib.GetRigFromPlayer(other));
                 for (int i = 0; i < 10; i++)
                     Assert.Same(other, RigLib.GetRandomPlayer(false));
+                PhotonNetwork.PlayerList = new[] { self };
+                Assert.Null(RigLib.GetRandomPlayer(false));
 
                 Assert.False(RigLib.battleIsOnCooldown(otherRig));
                 otherRig.mainSkin.material.name = "gorilla hit";

@@ -89,7 +89,8 @@ namespace Pelrotro.Components
             {
                 var instance = GetOrCreateInstance();
                 // The load from disk runs after the download whether or not the download
-                // succeeded. A failed download then ends in the load's error path and a null clip.
+                // succeeded. A failed download leaves no file, so it ends in the load's error path
+                // and a null clip, and a later call downloads again.
                 instance.StartCoroutine(DownloadFileCoroutine(
                     resourcePath + fileName,
                     filePath,
@@ -137,6 +138,8 @@ namespace Pelrotro.Components
                 if (request.result != UnityWebRequest.Result.Success)
                 {
                     Debug.LogError($"Failed to download file from {url}: {request.error}");
+                    // An error body or a partial file would pass for the sound on later calls.
+                    File.Delete(filePath);
                 }
                 else
                 {

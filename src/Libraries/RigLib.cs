@@ -141,6 +141,10 @@ namespace Pelrotro.Libraries
         {
             if (includeSelf)
             {
+                if (PhotonNetwork.PlayerList.Length == 0)
+                {
+                    return null;
+                }
                 // The integer overload of Random.Range excludes its maximum, so the index runs
                 // from 0 to Length - 1.
                 Player p = PhotonNetwork.PlayerList[UnityEngine.Random.Range(0, PhotonNetwork.PlayerList.Length)];
@@ -159,6 +163,10 @@ namespace Pelrotro.Libraries
             {
                 // PlayerListOthers leaves out the local player, which is how includeSelf false
                 // excludes you.
+                if (PhotonNetwork.PlayerListOthers.Length == 0)
+                {
+                    return null;
+                }
                 Player p = PhotonNetwork.PlayerListOthers[UnityEngine.Random.Range(0, PhotonNetwork.PlayerListOthers.Length)];
                 if (p != null)
                 {
