@@ -12,7 +12,7 @@ namespace Pelrotro.Initialization
     {
         public static HarmonyLib.Harmony instance;
 
-        public const string id = "com.menudev.gorillatag.dookie";
+        public const string id = PluginInfo.GUID;
 
         public static bool patched { get; private set; }
 

@@ -22,7 +22,7 @@ namespace Pelrotro.Initialization
     public class PluginInfo
     {
         /// <summary>
-        /// Same string as HarmonyPatches.id, so the plugin and its patches share one identifier.
+        /// HarmonyPatches.id takes this value, so the plugin and its patches share one identifier.
         /// </summary>
         public const string GUID = "com.menudev.gorillatag.dookie";
         public const string Name = "Pelrotro";
