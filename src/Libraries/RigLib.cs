@@ -24,22 +24,22 @@ namespace Pelrotro.Libraries
     internal class RigLib : MonoBehaviour
     {
         // Any VRRig to Photon View!
-        public static PhotonView rig2view(VRRig p)
+        public static PhotonView rig2view(VRRig rig)
         {
             // Traverse reads the non-public field named "photonView" by reflection, so this only
             // works while VRRig keeps a field of exactly that name and type.
-            return Traverse.Create(p).Field("photonView").GetValue<PhotonView>();
+            return Traverse.Create(rig).Field("photonView").GetValue<PhotonView>();
         }
 
         // Any VRRig to NetPlayer!
-        public static NetPlayer GetPlayerFromVRRig(VRRig p)
+        public static NetPlayer GetPlayerFromVRRig(VRRig rig)
         {
-            return p.Creator;
+            return rig.Creator;
         }
         // Any VRRig to NetworkView!
-        public static NetworkView GetNetworkViewFromVRRig(VRRig p)
+        public static NetworkView GetNetworkViewFromVRRig(VRRig rig)
         {
-            return Traverse.Create(p).Field("netView").GetValue<NetworkView>();
+            return Traverse.Create(rig).Field("netView").GetValue<NetworkView>();
         }
 
         // Any Player to VRRig!
@@ -49,9 +49,9 @@ namespace Pelrotro.Libraries
         }
 
         // Any VRRig to Photon View!
-        public static PhotonView GetPhotonViewFromVRRig(VRRig p)
+        public static PhotonView GetPhotonViewFromVRRig(VRRig rig)
         {
-            return Traverse.Create(p).Field("photonView").GetValue<PhotonView>();
+            return Traverse.Create(rig).Field("photonView").GetValue<PhotonView>();
         }
 
         // Any VRRig to Photon View!
@@ -73,13 +73,13 @@ namespace Pelrotro.Libraries
         public static List<VRRig> GetValidRigs()
         {
             validRigs.Clear();
-            foreach (VRRig i in GorillaParent.instance.vrrigs)
+            foreach (VRRig rig in GorillaParent.instance.vrrigs)
             {
                 // The local offline rig is always skipped, and the middle clause then reduces to
                 // PhotonNetwork.InRoom. Outside a room the list comes back empty.
-                if (!i.isOfflineVRRig && (PhotonNetwork.InRoom || i.isOfflineVRRig) && i != null)
+                if (!rig.isOfflineVRRig && (PhotonNetwork.InRoom || rig.isOfflineVRRig) && rig != null)
                 {
-                    validRigs.Add(i);
+                    validRigs.Add(rig);
                 }
             }
             return validRigs;
